@@ -10,6 +10,8 @@ public class ScreenModeButton : MonoBehaviour {
 
 	Image image;
 
+	PopupPuzzle.ScreenMode screenMode = PopupPuzzle.ScreenMode.Play;
+
 	void Awake(){
 		image = transform.FindChild ("Image").GetComponent <Image>();
 	}
@@ -20,6 +22,12 @@ public class ScreenModeButton : MonoBehaviour {
 		} else {
 			image.sprite = this.playMode;
 		}
+	}
+
+	public void OnClick(){
+		screenMode = (screenMode == PopupPuzzle.ScreenMode.Play) ? PopupPuzzle.ScreenMode.View : PopupPuzzle.ScreenMode.Play;
+		SetViewMode (screenMode);
+		Camera.main.GetComponent<CameraController> ().OnChangeScreenMode (screenMode);
 	}
 	
 }

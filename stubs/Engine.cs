@@ -90,6 +90,11 @@ namespace UnityEngine
                     Activate(c);
                 }
             }
+            // What the scene's Awakes destroyed is gone before the next frame (no Start for it).
+            foreach (var obj in toDestroy.ToArray()) {
+                obj.DestroyNow();
+            }
+            toDestroy.Clear();
         }
 
         public static void Frame(float seconds)
@@ -118,7 +123,15 @@ namespace UnityEngine
             }
             foreach (var co in coroutines.ToArray()) {
                 if (coroutines.Contains(co) && co.Ready()) {
-                    co.Step();
+                    try {
+                        co.Step();
+                    }
+                    catch (Exception e) {
+                        // The engine logs a coroutine's exception, ends that coroutine and goes on.
+                        Console.WriteLine("[Exception] " + co.owner.GetType().Name + " coroutine: " + e);
+                        co.done = true;
+                        coroutines.Remove(co);
+                    }
                 }
             }
             foreach (var obj in toDestroy.ToArray()) {

@@ -162,6 +162,9 @@ namespace UnityEngine
                 }
                 return transform;
             }
+            if (type.Namespace == "UnityEngine.UI") {
+                AddComponent(typeof(RectTransform));
+            }
             var component = AddRaw(type);
             if (activeInHierarchy) {
                 Engine.Activate(component);
@@ -244,8 +247,9 @@ namespace UnityEngine
                 }
                 c.destroyed = true;
             }
-            transform.SetParent(null, false);
+            // Marked first, so leaving an inactive parent does not wake it (or its children) up.
             destroyed = true;
+            transform.SetParent(null, false);
             Engine.objects.Remove(this);
             Engine.behaviours.RemoveAll(b => b.gameObject == null);
         }

@@ -92,9 +92,13 @@ namespace UnityEngine.UI
 
     public class Graphic : Behaviour
     {
+        static readonly Material defaultMaterial = new Material("Default UI Material");
+        Material assigned;
+
         public Color color = Color.white;
-        public Material material;
         public CanvasRenderer canvasRenderer = new CanvasRenderer();
+
+        public Material material { get { return assigned ?? defaultMaterial; } set { assigned = value; } }
 
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
