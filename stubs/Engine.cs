@@ -302,10 +302,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message)
-        {
-        }
-
         public static void LogWarning(object message)
         {
         }

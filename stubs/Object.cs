@@ -102,7 +102,6 @@ namespace UnityEngine
         bool active = true;
 
         public int layer;
-        public string tag = "Untagged";
 
         public Transform transform { get; private set; }
         public GameObject gameObject { get { return this; } }
@@ -405,19 +404,9 @@ namespace UnityEngine
             Engine.coroutines.RemoveAll(co => co.routine == routine);
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            Engine.coroutines.Remove(routine);
-        }
-
         public void StopAllCoroutines()
         {
             Engine.coroutines.RemoveAll(co => co.owner == this);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 
@@ -447,7 +436,6 @@ namespace UnityEngine
         {
             var copy = new GameObject(original.name, original.activeSelf, original.transform.GetType());
             copy.layer = original.layer;
-            copy.tag = original.tag;
             map[original] = copy;
             map[original.transform] = copy.transform;
             copy.transform.CopyPose(original.transform);

@@ -16,7 +16,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
 
         public float aspect { get { return (float)Screen.width / Screen.height; } }
 
@@ -62,7 +61,6 @@ namespace UnityEngine
         public Transform transform;
         public Vector3 point;
         public float distance;
-        public Collider collider;
     }
 
     public class Collider : Component
@@ -156,7 +154,7 @@ namespace UnityEngine
                     float t = collider.Hit(origin, direction);
                     if (t >= 0 && t <= maxDistance && t < best) {
                         best = t;
-                        hitInfo = new RaycastHit { transform = go.transform, collider = collider, point = ray.GetPoint(t), distance = t };
+                        hitInfo = new RaycastHit { transform = go.transform, point = ray.GetPoint(t), distance = t };
                     }
                 }
             }
