@@ -385,14 +385,10 @@ namespace UnityEngine
 
     public enum KeyCode { None = 0, Escape = 27 }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
     public struct Touch
     {
         public int fingerId;
         public Vector2 position;
-        public Vector2 deltaPosition;
-        public TouchPhase phase;
     }
 
     public static class Input

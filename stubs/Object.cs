@@ -136,6 +136,12 @@ namespace UnityEngine
         {
             var component = (Component)Activator.CreateInstance(type, true);
             component.gameObject = this;
+            // As the serializer does, a serialized event field is never null.
+            foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public)) {
+                if (typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType) && f.GetValue(component) == null) {
+                    f.SetValue(component, Activator.CreateInstance(f.FieldType));
+                }
+            }
             components.Add(component);
             if (component is MonoBehaviour mb) {
                 Engine.behaviours.Add(mb);
