@@ -29,7 +29,11 @@ static class MainScene
 		BuildTitle();
 
 		var chara = Make.Obj("TitleChara").At(0f, 1.5f, 2f);
-		Make.Mesh(chara, "TitleChara");
+		// A blank card, so that the character's flip has a shape to fold.
+		Make.Mesh(chara, "TitleChara").sharedMesh = new Mesh {
+			vertices = new[] { new Vector3(-0.5f, 0f, 0f), new Vector3(0.5f, 0f, 0f), new Vector3(-0.5f, 1f, 0f), new Vector3(0.5f, 1f, 0f) },
+			triangles = new[] { 0, 2, 1, 2, 3, 1 },
+		};
 		chara.AddComponent<TitleChara>();
 
 		var canvas = Make.Obj("Canvas", null, true).At(960f, 540f, 0f);

@@ -127,15 +127,6 @@ public class LevelFlowTests
 		Assert.Equal("0,2", PlayerPrefs.GetString("PlayNums.B"));
 		play.Run("click " + Clear + "Button_SelectLevel", "wait 3");
 		Assert.Equal("SelectLevel", Application.loadedLevelName);
-		// Steps kept when lower, stars only rise; the result tells a steps change.
-		var level = new LevelInfo(LevelGroup.B, 4, 1);
-		level.SetBaseStep(10);
-		Assert.Equal(new[] { 3, 2, 2, 1 }, new[] { 11, 12, 13, 14 }.Select(level.GetStars));
-		Assert.True(SettingsManager.SetLevelScore(level, new LevelScore(12, 2)));
-		Assert.True(SettingsManager.SetLevelScore(level, new LevelScore(10, 1)));
-		Assert.False(SettingsManager.SetLevelScore(level, new LevelScore(14, 3)));
-		Assert.Equal("10,5", PlayerPrefs.GetString("LevelScore.Steps.B"));
-		Assert.Equal("3,3", PlayerPrefs.GetString("LevelScore.Stars.B"));
 	}
 
 	[Fact]

@@ -73,15 +73,13 @@ public class MainTests
 	public void J02_TitleAnimation()
 	{
 		var play = new Play();
-		var chara = new GameObject("Chara").AddComponent<MeshFilter>();
-		chara.sharedMesh = new Mesh { vertices = new[] { Vector3.up } };
-		chara.gameObject.AddComponent<TitleChara>();
+		var chara = Play.Find<MeshFilter>("TitleChara");
 		var columns = Play.Find<Title>("Title").containers;
 		play.Run("wait 1");
 		All(columns, c => True(c.isOpeningOrClosing && c.currentCharId == 0 && c.chars[0].gameObject.activeSelf));
 		var pointer = typeof(Animator).GetField("parameters", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Play.Find<Animator>("Canvas/Pointer"));
 		Equal(1f, ((Dictionary<string, float>)pointer)["IsHopping"]);
-		True(chara.mesh.vertices[0].y < 0.9f && chara.mesh.vertices[0].z < -0.5f);
+		True(chara.mesh.vertices[2].y < 0.9f && chara.mesh.vertices[2].z < -0.5f);
 		play.Run("wait 5");
 		All(columns, c => NotEqual(0, c.currentCharId));
 		play.Run("wait 11");
