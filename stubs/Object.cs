@@ -219,19 +219,6 @@ namespace UnityEngine
 
         public static GameObject Find(string name)
         {
-            // A path "A/B" is looked up from a root object; a plain name anywhere.
-            if (name.Contains("/")) {
-                var parts = name.Trim('/').Split('/');
-                foreach (var go in Engine.objects.ToArray()) {
-                    if (go.transform.parent == null && go.name == parts[0] && go.activeInHierarchy) {
-                        var t = go.transform.Find(string.Join("/", parts.Skip(1)));
-                        if (t != null && t.gameObject.activeInHierarchy) {
-                            return t.gameObject;
-                        }
-                    }
-                }
-                return null;
-            }
             return Engine.objects.FirstOrDefault(go => go.name == name && go.activeInHierarchy);
         }
 

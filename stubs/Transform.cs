@@ -103,22 +103,10 @@ namespace UnityEngine
             return children[index];
         }
 
+        // A direct child by name.
         public Transform FindChild(string name)
         {
-            return Find(name);
-        }
-
-        // A direct child by name, or a path "a/b" down the hierarchy.
-        public Transform Find(string name)
-        {
-            var t = this;
-            foreach (var part in name.Split('/')) {
-                t = t.children.Find(c => c.name == part);
-                if (t == null) {
-                    return null;
-                }
-            }
-            return t;
+            return children.Find(c => c.name == name);
         }
 
         public int GetSiblingIndex()
