@@ -57,16 +57,16 @@ public class MainTests
 		var play = new Play();
 		play.Run("wait 1");
 		var app = AppManager.instance;
-		True(Application.targetFrameRate == 60 && File.Exists(play.dataDir + "/patanko.png"));
+		True(Application.targetFrameRate == 60 && File.Exists(SnsManager.appImagePath));
 		Equal("A-1 No.1", Name(AppManager.currentLevel));
 		Contains("[Audio] play gameBGM (music)", play.Output);
 		Contains("[Banner] load", play.Output);
 		ToSelectLevel(play);
 		play.Run("click Canvas/Button_Home", "wait 1");
 		True(Scene == "Main" && AppManager.instance == app && app);
-		File.WriteAllText(play.dataDir + "/patanko.png", "kept");
+		File.WriteAllText(SnsManager.appImagePath, "kept");
 		play.Restart();
-		Equal("kept", File.ReadAllText(play.dataDir + "/patanko.png"));
+		Equal("kept", File.ReadAllText(SnsManager.appImagePath));
 	}
 
 	[Fact]
@@ -144,7 +144,7 @@ public class MainTests
 	public void J06_ShareTheApp()
 	{
 		var play = new Play();
-		string expected = "[Share] #Puzzle | https://play.google.com/store/apps/details?id=jp.dradadex.patanko | " + play.dataDir + "/patanko.png";
+		string expected = "[Share] #Puzzle | " + SnsManager.URL_DL_ANDROID + " | " + SnsManager.appImagePath;
 		Contains(expected, play.Run("click Canvas/Button_Share"));
 	}
 
