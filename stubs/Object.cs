@@ -162,6 +162,13 @@ namespace UnityEngine
                     var rect = (RectTransform)Activator.CreateInstance(type, true);
                     rect.gameObject = this;
                     rect.CopyPose(old);
+                    // The new transform takes the old one's place in the hierarchy.
+                    rect.parentTransform = old.parentTransform;
+                    if (old.parentTransform != null) {
+                        old.parentTransform.children[old.GetSiblingIndex()] = rect;
+                    }
+                    rect.children.AddRange(old.children);
+                    rect.children.ForEach(child => child.parentTransform = rect);
                     components[components.IndexOf(old)] = rect;
                     transform = rect;
                 }

@@ -7,7 +7,7 @@ namespace UnityEngine
     public class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> children = new List<Transform>();
-        Transform parentTransform;
+        internal Transform parentTransform;
 
         public Vector3 localPosition = Vector3.zero;
         public Quaternion localRotation = Quaternion.identity;
