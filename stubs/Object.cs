@@ -291,6 +291,7 @@ namespace UnityEngine
             destroyed = true;
             owner.components.Remove(this);
             Engine.behaviours.Remove(this as MonoBehaviour);
+            Engine.coroutines.RemoveAll(co => co.owner == this);
         }
     }
 
@@ -312,7 +313,6 @@ namespace UnityEngine
                     }
                     else {
                         Engine.Send(mb, "OnDisable");
-                        Engine.coroutines.RemoveAll(co => co.owner == mb);
                     }
                 }
             }
