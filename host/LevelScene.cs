@@ -102,12 +102,7 @@ static class LevelScene
 		Make.Image("Image", modeButton.gameObject, screenMode.playMode);
 		modeButton.onClick.AddListener(screenMode.OnClick);
 
-		var pointerObject = Make.Obj("Pointer", canvas, true);
-		pointerObject.AddComponent<UnityEngine.UI.Image>().sprite = Make.Sprite("Pointer");
-		Make.Anim(pointerObject, "Idle");
-		var pointer = pointerObject.AddComponent<Pointer>();
-		pointer.message = Make.Text("Text", pointerObject, "Tap");
-		pointerObject.SetActive(false);
+		Make.Pointer(canvas).gameObject.SetActive(false);
 
 		ui.levelManager = manager;
 		ui.controls = new UILevel.Controls {

@@ -86,11 +86,7 @@ static class MainScene
 		Make.Button("Button_No", exit.gameObject, exit.OnClickNo);
 		Make.Hide(exit);
 
-		var pointerObject = Make.Obj("Pointer", canvas, true);
-		pointerObject.AddComponent<UnityEngine.UI.Image>().sprite = Make.Sprite("Pointer");
-		Make.Anim(pointerObject, "Idle");
-		var pointer = pointerObject.AddComponent<Pointer>();
-		pointer.message = Make.Text("Text", pointerObject, "Tap");
+		var pointer = Make.Pointer(canvas);
 
 		ui.player = player;
 		ui.tapPoint = tapPoint;

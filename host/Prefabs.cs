@@ -106,6 +106,17 @@ static class Make
 		component.gameObject.SetActive(false);
 	}
 
+	/// <summary>The pointer that hops over what to tap (title screen and tutorials).</summary>
+	public static Pointer Pointer(GameObject canvas)
+	{
+		var go = Obj("Pointer", canvas, true);
+		go.AddComponent<Image>().sprite = Sprite("Pointer");
+		Anim(go, "Idle");
+		var pointer = go.AddComponent<Pointer>();
+		pointer.message = Text("Text", go, "Tap");
+		return pointer;
+	}
+
 	/// <summary>An on/off button with a child "Image_Off" (settings and pause popups).</summary>
 	public static Button Switch(string name, GameObject parent, UnityAction onClick, bool slide)
 	{
