@@ -134,7 +134,10 @@ public class AdsManager : MonoBehaviour
     /// </summary>
     public void HandleAdFailedToLoad(object sender, AdFailedToLoadEventArgs args)
     {
-        bannerView.Destroy();
+        if (bannerView != null) {
+            bannerView.Destroy();
+            bannerView = null;
+        }
     }
 
     public void HandleAdLoaded(object sender, EventArgs args)

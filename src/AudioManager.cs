@@ -96,6 +96,7 @@ public class AudioManager : MonoBehaviour
 		AudioSource source = soundObj.GetComponent<AudioSource>();
 
 		source.clip = clip;
+		source.pitch = 1f;
 		source.Play();
 		// The pooled object goes back to the pool after the clip's length in seconds.
 		PoolManager.Pools["Audio"].Despawn(soundObj, clip.length);

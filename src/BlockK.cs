@@ -195,7 +195,7 @@ public class BlockK : Block
 		wallMesh.CreateMesh ();
 
 		BlockCollider colliderInfo = floorMesh.gameObject.AddComponent<BlockCollider> ();
-		colliderInfo.CreateCollider (collider, bottom - scale);
+		colliderInfo.CreateCollider (collider, (bottom - 1) * scale);
 
 		// 중간블럭 높이 체크
 		blockInfo.SetLocalFloorPosition (this, localFloorPanter, heights, scale);

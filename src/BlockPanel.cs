@@ -63,7 +63,7 @@ public class BlockPanel : MonoBehaviour {
 	public void Init() {
 		for (int row = 0; row < blocks.Length; row++) {
 			for(int col = 0; col < blocks[row].Length; col++) {
-				blocks[row][col].Init();
+				if(blocks[row][col] != null) blocks[row][col].Init();
 			}
 		}
 	}
@@ -97,7 +97,7 @@ public class BlockPanel : MonoBehaviour {
 	public void OnStartOpenPanel(float startAngle) {
         for (int row = 0; row < blocks.Length; row++) {
             for (int col = 0; col < blocks[row].Length; col++) {
-                blocks[row][col].OnStartOpenPanel(startAngle);
+                if(blocks[row][col] != null) blocks[row][col].OnStartOpenPanel(startAngle);
             }
         }
 	}
@@ -105,7 +105,7 @@ public class BlockPanel : MonoBehaviour {
     public void OnFinishOpenPanel() {
         for (int row = 0; row < blocks.Length; row++) {
             for (int col = 0; col < blocks[row].Length; col++) {
-            	blocks[row][col].OnFinishOpenPanel();
+            	if(blocks[row][col] != null) blocks[row][col].OnFinishOpenPanel();
             }
         }
     }
@@ -113,7 +113,7 @@ public class BlockPanel : MonoBehaviour {
     public void OnStartClosePanel(float startAngle) {
         for (int row = 0; row < blocks.Length; row++) {
             for (int col = 0; col < blocks[row].Length; col++) {
-            	blocks[row][col].OnStartClosePanel(startAngle);
+            	if(blocks[row][col] != null) blocks[row][col].OnStartClosePanel(startAngle);
             }
         }
     }
@@ -121,7 +121,7 @@ public class BlockPanel : MonoBehaviour {
     public void OnFinishClosePanel() {
         for (int row = 0; row < blocks.Length; row++) {
             for (int col = 0; col < blocks[row].Length; col++) {
-            	blocks[row][col].OnFinishClosePanel();
+            	if(blocks[row][col] != null) blocks[row][col].OnFinishClosePanel();
             }
         }
     }
@@ -131,7 +131,7 @@ public class BlockPanel : MonoBehaviour {
 
 		for (int row = 0; row < blocks.Length; row++) {
 			for(int col = 0; col < blocks[row].Length; col++) {
-                blocks[row][col].SetActive(active);
+                if(blocks[row][col] != null) blocks[row][col].SetActive(active);
 			}
 		}
 	}

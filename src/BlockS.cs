@@ -70,7 +70,7 @@ public class BlockS : Block
 		floorMesh.CreateMesh ();
 
 		BlockCollider floorCollider = floorMesh.gameObject.AddComponent<BlockCollider> ();
-		floorCollider.CreateCollider (collider, bottom - scale);
+		floorCollider.CreateCollider (collider, (bottom - 1) * scale);
 
 		wallMesh = new GameObject ("W").AddComponent<MeshObject> ();
 		wallMesh.transform.SetParent (this.gameObject.transform);
@@ -100,6 +100,9 @@ public class BlockS : Block
 
 		wallMesh.Init (wallCount, levelConfig.blockMaterial, true, levelConfig.tangentsEnabled, levelConfig.castShadows);
 		wallMesh.AddFace (v1, v1 + Vector3.down * d11, v3, v3 + Vector3.down * d33, srcUvs);
+
+		// 중간블럭 높이 체크
+		blockInfo.SetLocalFloorPosition (this, ((v2 + v0) / 2 + (v3 + v1) / 2) / 2, heights, scale);
 
 		v1.y -= d11;
 		v3.y -= d33;
@@ -132,8 +135,5 @@ public class BlockS : Block
 		}
 			
 		wallMesh.CreateMesh ();
-
-		// 중간블럭 높이 체크
-		blockInfo.SetLocalFloorPosition (this, ((v2 + v0) / 2 + (v3 + v1) / 2) / 2, heights, scale);
 	}
 }

@@ -183,7 +183,7 @@ public abstract class Item : MonoBehaviour
 			this.useCount++;
 		}
 		
-		float remainRate = (float)this.useLimit / (float)this.useCount;
+		float remainRate = (float)this.useCount / (float)this.useLimit;
 		if (useCount == this.useLimit) {
 			this.useLevel = 2;
 		} else if (remainRate > 0.3f) {

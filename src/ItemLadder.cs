@@ -168,11 +168,13 @@ public class ItemLadder : WallItem
 		var startTime = Time.time;
 		float duration = 0.5f;
 		var rotate = toDegree - fromDegree;
+		var startRotation = transform.localRotation;
 
 		while (Time.time - startTime < duration) {
 			var angle = rotate * (Time.deltaTime / duration);
 			transform.Rotate(Vector3.left, angle);
 			yield return null;
 		}
+		transform.localRotation = startRotation * Quaternion.AngleAxis(rotate, Vector3.left);
 	}
 }

@@ -67,7 +67,7 @@ public class LevelButton : MonoBehaviour {
             subObject = Instantiate(unlockedPrefab, unlockedPrefab.transform.localPosition, unlockedPrefab.transform.localRotation) as GameObject;
         }
 
-        subObject.transform.SetParent(transform);
+        subObject.transform.SetParent(transform, false);
         subObject.transform.localScale = Vector3.one;
 
         if(buttonType == ButtonType.Unlocked) {
@@ -82,7 +82,7 @@ public class LevelButton : MonoBehaviour {
 
         // 解除可能
         subObject = Instantiate(unlockablePrefab, unlockablePrefab.transform.localPosition, unlockablePrefab.transform.localRotation) as GameObject;
-        subObject.transform.SetParent(transform);
+        subObject.transform.SetParent(transform, false);
         subObject.transform.localScale = Vector3.one;
 
         button.interactable = false;

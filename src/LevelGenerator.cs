@@ -24,6 +24,7 @@ public class LevelGenerator : MonoBehaviour
 		// XmlDataの読み込み
 		System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 		doc.LoadXml(xmlAsset.text);
+		Destroy(xmlAsset);
 
 		// 目標歩数のセット
 		System.Xml.XmlNodeList scoreNodeList = doc.GetElementsByTagName("LevelScore");

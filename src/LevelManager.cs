@@ -1299,7 +1299,11 @@ public class LevelManager : MonoBehaviour
     /// <param name="panelId">パネルId</param>
     private void UpdateMoveInfo(int containerId, int panelId)
     {
-        if (containerId == 0)
+        if (panelContainerList.Count == 1)
+        {
+            return;
+        }
+        else if (containerId == 0)
         {
             for (int row = 0; row < blockMap.Length; row++)
             {

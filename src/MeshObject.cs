@@ -26,6 +26,8 @@ public class MeshObject : MonoBehaviour {
 	Mesh colliderMesh;
 
 	void OnDestroy(){
+		Destroy(mesh);
+		Destroy(colliderMesh);
 		verticesWk = null;
 		vertices = null;
 		uvs = null;
@@ -94,22 +96,22 @@ public class MeshObject : MonoBehaviour {
 				fa * (deltaUva[1].y * edge1[0].y - deltaUva[0].y * edge1[1].y), fa * (deltaUva[1].y * edge1[0].z - deltaUva[0].y * edge1[1].z));
 			Vector3 tDiraa = new Vector3(fa * (deltaUva[0].x * edge1[1].x - deltaUva[1].x * edge1[0].x),
 				fa * (deltaUva[0].x * edge1[1].y - deltaUva[1].x * edge1[0].y), fa * (deltaUva[0].x * edge1[1].z - deltaUva[1].x * edge1[0].z));
-			tanSdir[trisPtr + 0] += sDiraa;
-			tanSdir[trisPtr + 1] += sDiraa;
-			tanSdir[trisPtr + 2] += sDiraa;
-			tanTdir[trisPtr + 0] += tDiraa;
-			tanTdir[trisPtr + 1] += tDiraa;
-			tanTdir[trisPtr + 2] += tDiraa;
+			tanSdir[triangles[trisPtr + 0]] += sDiraa;
+			tanSdir[triangles[trisPtr + 1]] += sDiraa;
+			tanSdir[triangles[trisPtr + 2]] += sDiraa;
+			tanTdir[triangles[trisPtr + 0]] += tDiraa;
+			tanTdir[triangles[trisPtr + 1]] += tDiraa;
+			tanTdir[triangles[trisPtr + 2]] += tDiraa;
 			Vector3 sDirab = new Vector3(fb * (deltaUvb[1].y * edge2[0].x - deltaUvb[0].y * edge2[1].x),
 				fb * (deltaUvb[1].y * edge2[0].y - deltaUvb[0].y * edge2[1].y), fb * (deltaUvb[1].y * edge2[0].z - deltaUvb[0].y * edge2[1].z));
 			Vector3 tDirab = new Vector3(fb * (deltaUvb[0].x * edge2[1].x - deltaUvb[1].x * edge2[0].x),
 				fb * (deltaUvb[0].x * edge2[1].y - deltaUvb[1].x * edge2[0].y), fb * (deltaUvb[0].x * edge2[1].z - deltaUvb[1].x * edge2[0].z));
-			tanSdir[trisPtr + 3] += sDirab;
-			tanSdir[trisPtr + 4] += sDirab;
-			tanSdir[trisPtr + 5] += sDirab;
-			tanTdir[trisPtr + 3] += tDirab;
-			tanTdir[trisPtr + 4] += tDirab;
-			tanTdir[trisPtr + 5] += tDirab;
+			tanSdir[triangles[trisPtr + 3]] += sDirab;
+			tanSdir[triangles[trisPtr + 4]] += sDirab;
+			tanSdir[triangles[trisPtr + 5]] += sDirab;
+			tanTdir[triangles[trisPtr + 3]] += tDirab;
+			tanTdir[triangles[trisPtr + 4]] += tDirab;
+			tanTdir[triangles[trisPtr + 5]] += tDirab;
 		}
 
 		trisPtr += 6;

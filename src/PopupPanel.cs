@@ -57,6 +57,12 @@ public class PopupPanel : MonoBehaviour
 	/// </summary>
 	protected virtual void OnClosedPanel()
 	{
+		if( background != null )
+		{
+			Sprite sprite = background.GetComponent<Image>().sprite;
+			Destroy( sprite.texture );
+			Destroy( sprite );
+		}
 		Destroy( background );
 		this.gameObject.SetActive( false );
 	}

@@ -71,14 +71,24 @@ public class TouchManager : MonoBehaviour
 
 	public void StopMonitoring()
 	{
+		if(IsSwiping) {
+			onSwipeEnd.Invoke();
+		}
+		if(IsPiching) {
+			onPinchEnd.Invoke();
+		}
 		state = STATE_IDLE;
+
+		swipeFlag = false;
+		pinchFlag = false;
+		oldTouchCount = 0;
 	}
 
 	private void MonitorTouch()
 	{
 		// swipeFlag keeps a repeated press from moving the anchor of a swipe already in progress.
 		if (Input.GetMouseButtonDown(0)) {
-			if(!swipeFlag) {
+			if(!swipeFlag && Input.touchCount > 0) {
 				swipeFlag = true;
 				startTouchPos = cameraController.ScreenToWorldPoint(Input.touches[0].position);
 			}

@@ -109,10 +109,10 @@ public class UIBase : MonoBehaviour
 			}
 		}
 
+		yield return async;
+
 		// Cleared so that StartLoadScene accepts a new request.
 		loadingScene = null;
-
-		yield return async;
 	}
 
 }

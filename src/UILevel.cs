@@ -406,7 +406,7 @@ public class UILevel : UIBase {
 
 				float distance = Vector3.Distance (touchDownPosition, GetWorldPoint(Input.mousePosition));
 				if (distance > 0.3f) {
-					touchDownTime = 0;
+					touchDownTime = float.MaxValue;
 					touchDownPosition = Vector3.zero;
 				}
 			}
@@ -416,7 +416,7 @@ public class UILevel : UIBase {
 
 				float distance = Vector3.Distance (touchDownPosition, GetWorldPoint(Input.mousePosition));
 				if (distance > 0.3f) {
-					touchDownTime = 0;
+					touchDownTime = float.MaxValue;
 				}
 			}
 			touchDownPosition = Vector3.zero;

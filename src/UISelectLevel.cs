@@ -25,6 +25,8 @@ public class UISelectLevel : UIBase {
     }
 
     void Start() {
+        if(AppManager.instance == null) return;
+
         LevelGroupInfo[] levelNums = AppManager.instance.levelGroups;
         groupPanelContainer.CreateGroupPanels(levelNums);
         pagerPanel.CreatePager(groupPanelContainer.groupPanels, AppManager.currentLevel.levelGroup);

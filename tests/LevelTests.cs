@@ -57,18 +57,44 @@ public class LevelTests
 		foreach (var path in new[] { "Canvas/Steps", "Canvas/Button_Pause", "Canvas/ItemMenu", "Canvas/ItemMenu/ItemButton(Clone)" }) {
 			Assert.True(Host.Find(path).activeInHierarchy, path);
 		}
+		// One container, and a cell without a block.
+		var file = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "Levels", "B_3.xml");
+		System.IO.File.WriteAllText(file, "<Level><LevelScore baseSteps=\"3\" /><PanelContainer><Panel><Row>F1[S],F1,N</Row><Row>F0,F0,F0[G]</Row></Panel><Panel><Row>N,F1,F1</Row><Row>F0,F0,F0</Row></Panel></PanelContainer></Level>");
+		try {
+			AppManager.currentLevel = new LevelInfo(LevelGroup.B, 6, 3);
+			Application.LoadLevel("Level");
+			play.Run("wait 8", "tap block 0 0 1 1", "wait 3");
+			At(play, "0 0 1 1", "2 steps");
+		}
+		finally {
+			System.IO.File.Delete(file);
+		}
+		// With tangents on, each face's vertices take that face's own tangent.
+		var mesh = new GameObject("Faces").AddComponent<MeshObject>();
+		mesh.Init(2, null, false, true, UnityEngine.Rendering.ShadowCastingMode.Off);
+		mesh.AddFace(Vector3.forward, Vector3.zero, new Vector3(1, 0, 1), Vector3.right);
+		mesh.AddFace(Vector3.up, Vector3.zero, new Vector3(0, 1, 1), Vector3.forward);
+		mesh.CreateMesh();
+		var tangents = mesh.mesh.tangents;
+		for (int i = 0; i < 8; i++) {
+			Assert.True((i < 4 ? Vector3.right : Vector3.forward) == new Vector3(tangents[i].x, tangents[i].y, tangents[i].z), i.ToString());
+		}
 	}
 
 	[Fact]
 	public void J13_Walk()
 	{
 		var play = Open(LevelGroup.A, 2);
+		play.Run("drag block 0 0 0 3 to block 0 0 0 1", "wait 2");
+		At(play, "0 0 0 0", "0 steps");
 		play.Run("tap block 0 0 0 3", "wait 0.6", "tap block 0 0 0 1", "wait 3");
 		At(play, "0 0 0 1", "1 step");
 		play.Run("tap block 1 0 0 3", "wait 5");
 		At(play, "1 0 0 3", "7 steps");
 		play.Run("tap block 1 0 0 2", "wait 0.5");
 		At(play, "1 0 0 2", "7 steps");
+		var slope = Info(1, 0, 0, 2).floorPosition;
+		Assert.Equal((slope.left.y + slope.right.y) / 2, slope.center.y, 3);
 		play.Run("wait 2");
 		At(play, "1 0 0 3", "7 steps");
 	}

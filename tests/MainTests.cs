@@ -61,7 +61,9 @@ public class MainTests
 		Equal("A-1 No.1", Name(AppManager.currentLevel));
 		Contains("[Audio] play gameBGM (music)", play.Output);
 		Contains("[Banner] load", play.Output);
+		AdsManager.instance.HandleAdFailedToLoad(null, null);
 		ToSelectLevel(play);
+		Equal(2, play.Output.Split("[Banner] load").Length - 1);
 		play.Run("click Canvas/Button_Home", "wait 1");
 		True(Scene == "Main" && AppManager.instance == app && app);
 		File.WriteAllText(SnsManager.appImagePath, "kept");
@@ -206,7 +208,7 @@ public class MainTests
 		play.Run("key escape", "wait 1");
 		Equal("Main", Scene);
 		ToSelectLevel(play);
-		play.Run(Next, "wait 1", "click " + Page1 + "/Grid/Level_0", "wait 1");
+		play.Run(Next, "wait 1", "click " + Page1 + "/Grid/Level_0", "click Canvas/Button_Home", "wait 1");
 		Equal("Level", Scene);
 		Equal("B-1 No.4", Name(AppManager.currentLevel));
 	}

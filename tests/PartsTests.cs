@@ -143,7 +143,7 @@ public class PartsTests
 		Assert.True(smoke.activeSelf);
 	}
 
-	// Swipe threshold, point and offset to the anchor, re-anchoring, no events unmonitored.
+	// Swipe threshold, point and offset to the anchor, re-anchoring; stopping ends the gestures, then no events.
 	[Fact]
 	public void Touch_SwipeValues()
 	{
@@ -175,7 +175,7 @@ public class PartsTests
 		touch.StopMonitoring();
 		Fingers(play, false, 1500, 900);
 		Fingers(play, false);
-		Assert.Equal(4, log.Count);
+		Assert.Equal(new[] { "swipeStart", "swipe", "swipe", "pinchStart 0", "swipeEnd", "pinchEnd" }, log);
 		Assert.False(touch.IsSwiping);
 	}
 
