@@ -6,6 +6,8 @@ using UnityEngine;
 
 public class BlockCollider : MonoBehaviour
 {
+	Mesh mesh;
+
 	public void CreateCollider(Mesh srcMesh, float height)
 	{
 		MeshCollider collider = gameObject.AddComponent<MeshCollider>();
@@ -13,12 +15,17 @@ public class BlockCollider : MonoBehaviour
 		for (int i = 0; i < vertices.Length; i++) {
 			vertices[i] = srcMesh.vertices[i] + Vector3.up * height;
 		}
-		Mesh mesh = new Mesh();
+		mesh = new Mesh();
 		mesh.vertices = vertices;
 		mesh.uv = srcMesh.uv;
 		mesh.uv2 = srcMesh.uv2;
 		mesh.triangles = srcMesh.triangles;
 		mesh.RecalculateBounds();
 		collider.sharedMesh = mesh;
+	}
+
+	void OnDestroy()
+	{
+		Destroy(mesh);
 	}
 }
