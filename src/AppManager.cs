@@ -80,14 +80,14 @@ public class AppManager : MonoBehaviour
 
 	public bool IsTutorial(LevelInfo levelInfo)
 	{
-		var level = GetLevelGroupInfo(levelInfo.levelGroup);
-		return level.IsTutorial(levelInfo.localLevelNo);
+		var levelGroupInfo = GetLevelGroupInfo(levelInfo.levelGroup);
+		return levelGroupInfo.IsTutorial(levelInfo.localLevelNo);
 	}
 
 	public Tutorial GetCurrentTutorialPrefab()
 	{
-		var levelGroup = GetCurrentLevelGroupInfo();
-		return levelGroup.GetTutorialPrefab(currentLevel.localLevelNo);
+		var levelGroupInfo = GetCurrentLevelGroupInfo();
+		return levelGroupInfo.GetTutorialPrefab(currentLevel.localLevelNo);
 	}
 
 	public LevelConfig GetCurrentLevelConfig()
@@ -112,19 +112,19 @@ public class AppManager : MonoBehaviour
 	{
 		LevelInfo nextLevel = null;
 
-		var levelInfo1 = GetLevelGroupInfo(levelInfo.levelGroup);
+		var levelGroupInfo = GetLevelGroupInfo(levelInfo.levelGroup);
 		// Within a group, both the global and the local number advance; for example, local 5 with
 		// levelNo 25 becomes local 6 with levelNo 26. After a group's last level, the next group's
 		// first level follows only when the group is achieved and a next group exists; otherwise
 		// null is returned.
-		if (levelInfo.localLevelNo < levelInfo1.levelNum) {
+		if (levelInfo.localLevelNo < levelGroupInfo.levelNum) {
 			nextLevel = new LevelInfo(levelInfo.levelGroup, levelInfo.levelNo + 1, levelInfo.localLevelNo + 1);
 		}
-		else if (levelInfo.localLevelNo == levelInfo1.levelNum && SettingsManager.IsAchieved(levelInfo.levelGroup)) {
+		else if (levelInfo.localLevelNo == levelGroupInfo.levelNum && SettingsManager.IsAchieved(levelInfo.levelGroup)) {
 			var nIdx = (int)levelInfo.levelGroup + 1;
-			var nextLevelInfo = GetLevelGroupInfo((PopupPuzzle.LevelGroup)nIdx);
-			if (nextLevelInfo != null) {
-				nextLevel = new LevelInfo(nextLevelInfo.group, nextLevelInfo.startLevelNo, 1);
+			var nextLevelGroupInfo = GetLevelGroupInfo((PopupPuzzle.LevelGroup)nIdx);
+			if (nextLevelGroupInfo != null) {
+				nextLevel = new LevelInfo(nextLevelGroupInfo.group, nextLevelGroupInfo.startLevelNo, 1);
 				return nextLevel;
 			}
 		}

@@ -280,8 +280,8 @@ public class GameCharacter : MonoBehaviour {
     }
 
     public virtual void OpenCloseUpper(float scale, float angle, float sin, float cos) {
-        float z = lastPosition.y;
-        transform.position = new Vector3(lastPosition.x, z * sin, (z * cos) + lastPosition.z);
+        float length = lastPosition.y;
+        transform.position = new Vector3(lastPosition.x, length * sin, (length * cos) + lastPosition.z);
         if (!isWarping && !isWaitingWarp) {
             rig.localScale = new Vector3(1f, 1f - ((angle-90f) / 90f), 1f);
             shadow.farClipPlane = (1f - ((angle - 90f) / 90f)) * shadowFarClipPlane;
@@ -314,18 +314,18 @@ public class GameCharacter : MonoBehaviour {
 
     protected bool CanMove(BlockInfo dstBlock) {
         BlockCell src = currentBlock.cell, dst = dstBlock.cell;
-        int dRow = dst.col - src.col, dCol = dst.row - src.row;
+        int dCol = dst.col - src.col, dRow = dst.row - src.row;
         int side;
-        if (dRow > 0) {
+        if (dCol > 0) {
             side = BlockInfo.SIDE_R;
         }
-        else if (dRow < 0) {
+        else if (dCol < 0) {
             side = BlockInfo.SIDE_L;
         }
-        else if (dCol > 0) {
+        else if (dRow > 0) {
             side = BlockInfo.SIDE_F;
         }
-        else if (dCol < 0) {
+        else if (dRow < 0) {
             side = BlockInfo.SIDE_B;
         }
         else {
@@ -352,12 +352,12 @@ public class GameCharacter : MonoBehaviour {
     }
 
     protected float GetAngle(BlockCell dstCell) {
-        int dRow = dstCell.col - currentBlock.cell.col;
-        int dCol = dstCell.row - currentBlock.cell.row;
-        if (dRow > 0) return 90f;
-        if (dRow < 0) return -90f;
-        if (dCol > 0) return 0f;
-        if (dCol < 0) return -180f;
+        int dCol = dstCell.col - currentBlock.cell.col;
+        int dRow = dstCell.row - currentBlock.cell.row;
+        if (dCol > 0) return 90f;
+        if (dCol < 0) return -90f;
+        if (dRow > 0) return 0f;
+        if (dRow < 0) return -180f;
 
         return 0f;
     }

@@ -183,10 +183,10 @@ public abstract class Item : MonoBehaviour
 			this.useCount++;
 		}
 		
-		float remainRate = (float)this.useCount / (float)this.useLimit;
+		float usedRate = (float)this.useCount / (float)this.useLimit;
 		if (useCount == this.useLimit) {
 			this.useLevel = 2;
-		} else if (remainRate > 0.3f) {
+		} else if (usedRate > 0.3f) {
 			this.useLevel = 1;
 		}
 	}

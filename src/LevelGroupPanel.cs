@@ -27,15 +27,15 @@ public class LevelGroupPanel : MonoBehaviour {
 
         int totalPoints = 0;
 
-        int usedNums = 0;
-        bool lastCleared = true;
+        int prevPlayNum = 0;
+        bool prevLocked = true;
         for(int i = 0; i < groupInfo.levelNum; i++) {
             LevelButton.ButtonType type;    // ステージ状態　
             if(lockedLevel[i] == false) {
                 // 解除済
                 type = LevelButton.ButtonType.Unlocked;
             } else {
-                if(lastCleared == true || usedNums < 3) {
+                if(prevLocked == true || prevPlayNum < 3) {
                     // ロック
                     type = LevelButton.ButtonType.Locked;
                 } else {
@@ -59,8 +59,8 @@ public class LevelGroupPanel : MonoBehaviour {
             button.transform.localPosition = new Vector3(button.transform.localPosition.x, button.transform.localPosition.y, 0);
 
             totalPoints += levelScores[i].stars;
-            usedNums = playNums[i];
-            lastCleared = lockedLevel[i];
+            prevPlayNum = playNums[i];
+            prevLocked = lockedLevel[i];
         }
 
         // 達成バッジ

@@ -26,9 +26,9 @@ public class LevelPagerPanel : MonoBehaviour {
 
         AudioManager.PlayClickSound();
 
-        int prevGrouPage = (int)currentGroup;
-        if(prevGrouPage > 0) {
-            StartCoroutine(TurnPage(prevGrouPage - 1));
+        int currentPage = (int)currentGroup;
+        if(currentPage > 0) {
+            StartCoroutine(TurnPage(currentPage - 1));
         }
     }
 
@@ -37,9 +37,9 @@ public class LevelPagerPanel : MonoBehaviour {
 
         AudioManager.PlayClickSound();
 
-        int nextGroupPage = (int)currentGroup;
-        if(nextGroupPage < groupPanels.Length - 1) {
-            StartCoroutine(TurnPage(nextGroupPage + 1));
+        int currentPage = (int)currentGroup;
+        if(currentPage < groupPanels.Length - 1) {
+            StartCoroutine(TurnPage(currentPage + 1));
         }
     }
 

@@ -101,15 +101,15 @@ public class TitleChar:MonoBehaviour
 	/// </summary>
 	private void OpenCloseUpper( Mesh mesh, Vector3[] verticesOrg, Vector3[] verticesWk, float sin, float cos )
 	{
-		float y;
+		float length;
 		for( int i = 0; i < verticesWk.Length; i++ )
 		{
-			y = verticesOrg[i].y;
+			length = verticesOrg[i].y;
 
 			// Original y acts as the radius. At 90° (sin 1, cos 0) a vertex (x, y, z) maps to
 			// itself, which is the rest pose. At 180° (sin 0, cos -1) it maps to (x, 0, z - y), so
 			// the half lies folded flat.
-			verticesWk[i].Set( mesh.vertices[i].x, y * sin, y * cos + verticesOrg[i].z );
+			verticesWk[i].Set( mesh.vertices[i].x, length * sin, length * cos + verticesOrg[i].z );
 		}
 
 		//頂点データを設定
@@ -127,14 +127,14 @@ public class TitleChar:MonoBehaviour
 	/// </summary>
 	private void OpenCloseLower( Mesh mesh, Vector3[] verticesOrg, Vector3[] verticesWk, float sin, float cos )
 	{
-		float y;
+		float length;
 		for( int i = 0; i < verticesWk.Length; i++ )
 		{
-			y = -verticesOrg[i].z;
+			length = -verticesOrg[i].z;
 
 			// The radius is -z here. At 180° (sin 0, cos -1) a vertex maps to (x, y, z), which is
 			// the rest pose. At 90° it maps to (x, y - z, 0).
-			verticesWk[i].Set( mesh.vertices[i].x, y * sin + verticesOrg[i].y, y * cos );
+			verticesWk[i].Set( mesh.vertices[i].x, length * sin + verticesOrg[i].y, length * cos );
 		}
 
 		//頂点データを設定

@@ -45,11 +45,11 @@ public class TitleChara : MonoBehaviour {
         if (verticesWk == null) verticesWk = new Vector3[mesh.vertices.Length];
 
         for (int i = 0; i < verticesWk.Length; i++) {
-            float orgZ = orgVertices[i].y;
+            float length = orgVertices[i].y;
             verticesWk[i].Set(
                 mesh.vertices[i].x,
-                orgZ * sin,
-                orgZ * cos + orgVertices[i].z
+                length * sin,
+                length * cos + orgVertices[i].z
             );
         }
         mesh.vertices = verticesWk;
@@ -60,12 +60,12 @@ public class TitleChara : MonoBehaviour {
     protected virtual void OpenCloseLower(float scale, float angle, float sin, float cos) {
         if (verticesWk == null) verticesWk = new Vector3[mesh.vertices.Length];
 
-        for (int i = 0; i < verticesWk.Length - 0; i++) {
-            float orgZ = -orgVertices[i].z;
+        for (int i = 0; i < verticesWk.Length; i++) {
+            float length = -orgVertices[i].z;
             verticesWk[i].Set(
                 mesh.vertices[i].x,
-                orgZ * sin + orgVertices[i].y,
-                orgZ * cos
+                length * sin + orgVertices[i].y,
+                length * cos
             );
         }
         mesh.vertices = verticesWk;
