@@ -100,12 +100,12 @@ public class BlockK : Block
 		float stepWidth = scale / stepsNum;
 
 		float[] heights = new float[stepsNum];
-		Vector3 localFloorPanter = Vector3.zero;
+		Vector3 localFloorCenter = Vector3.zero;
 
 		Vector3 v0, v1, v2, v3;
 		Mesh collider;
 
-		int count = (stepsNum - 1) / 2;
+		int middleStep = (stepsNum - 1) / 2;
 
 		floorMesh.Init (stepsNum, levelConfig.blockMaterial, false, levelConfig.tangentsEnabled, levelConfig.castShadows);
 
@@ -130,8 +130,8 @@ public class BlockK : Block
 				v3 = new Vector3 (-half + stepWidth * (i + 1), (bottom - 1) * scale + stepWidth * (i + 1), -half);
 
 				// 중간블럭 체크
-				if (i == count) {
-					localFloorPanter = ((v2 + v0) / 2 + (v3 + v1) / 2) / 2;
+				if (i == middleStep) {
+					localFloorCenter = ((v2 + v0) / 2 + (v3 + v1) / 2) / 2;
 				}
 				
 				heights [i] = (((v2 + v0) / 2 + (v3 + v1) / 2) / 2).y;
@@ -153,8 +153,8 @@ public class BlockK : Block
 				v3 = new Vector3 (-half + stepWidth * (i + 1), bottom * scale - stepWidth * i, -half);
 
 				// 중간블럭 체크
-				if (i == count) {
-					localFloorPanter = ((v2 + v0) / 2 + (v3 + v1) / 2) / 2;
+				if (i == middleStep) {
+					localFloorCenter = ((v2 + v0) / 2 + (v3 + v1) / 2) / 2;
 				}
 
 				heights [i] = (((v2 + v0) / 2 + (v3 + v1) / 2) / 2).y;
@@ -194,10 +194,10 @@ public class BlockK : Block
 		floorMesh.CreateMesh ();
 		wallMesh.CreateMesh ();
 
-		BlockCollider colliderInfo = floorMesh.gameObject.AddComponent<BlockCollider> ();
-		colliderInfo.CreateCollider (collider, (bottom - 1) * scale);
+		BlockCollider floorCollider = floorMesh.gameObject.AddComponent<BlockCollider> ();
+		floorCollider.CreateCollider (collider, (bottom - 1) * scale);
 
 		// 중간블럭 높이 체크
-		blockInfo.SetLocalFloorPosition (this, localFloorPanter, heights, scale);
+		blockInfo.SetLocalFloorPosition (this, localFloorCenter, heights, scale);
 	}
 }

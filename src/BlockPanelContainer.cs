@@ -92,8 +92,8 @@ public class BlockPanelContainer : MonoBehaviour
 		this.currentPanelId = -1;
 
 		float scale = LevelManager.scale;
-		float panelLength = LevelManager.panelColCount * scale;
-		float panelLength2 = LevelManager.panelRowCount * scale;
+		float panelWidth = LevelManager.panelColCount * scale;
+		float panelHeight = LevelManager.panelRowCount * scale;
 		Vector2 panelSize = new Vector2 (LevelManager.panelColCount * LevelManager.scale, (LevelManager.panelRowCount + LevelManager.panelMargin) * LevelManager.scale);
 		Vector3 position = new Vector3 (0f, 0f, LevelManager.panelRowCount * LevelManager.scale);
 
@@ -106,24 +106,24 @@ public class BlockPanelContainer : MonoBehaviour
 		coverMesh.transform.localPosition = Vector3.zero;
 
 		// パネルボタン（上）-- Local座標で指定
-		GameObject purefPanelUpperGO = Instantiate (panelButtonPrefab.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
-		purefPanelUpperGO.layer = UILevel.panelUpperLayer;
-		upperPanelButton = purefPanelUpperGO.GetComponent<PanelButton> ();
+		GameObject upperPanelButtonGO = Instantiate (panelButtonPrefab.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
+		upperPanelButtonGO.layer = UILevel.panelUpperLayer;
+		upperPanelButton = upperPanelButtonGO.GetComponent<PanelButton> ();
 		upperPanelButton.type = PanelButton.PanelType.Upper;
 		upperPanelButton.containerId = containerId;
-		purefPanelUpperGO.transform.SetParent (this.transform);
-		purefPanelUpperGO.transform.localPosition = new Vector3 (panelLength / 2, panelLength2 + (LevelManager.panelMargin - scale * 0.75f), panelLength2 - 0.1f);
-		purefPanelUpperGO.transform.localRotation = Quaternion.Euler (new Vector3 (0, 0, 0));
+		upperPanelButtonGO.transform.SetParent (this.transform);
+		upperPanelButtonGO.transform.localPosition = new Vector3 (panelWidth / 2, panelHeight + (LevelManager.panelMargin - scale * 0.75f), panelHeight - 0.1f);
+		upperPanelButtonGO.transform.localRotation = Quaternion.Euler (new Vector3 (0, 0, 0));
 
 		// パネルボタン（下）-- Local座標で指定
-		GameObject purefPanelLowerGO = Instantiate (panelButtonPrefab.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
-		purefPanelLowerGO.layer = UILevel.panelLowerLayer;
-		lowerPanelButton = purefPanelLowerGO.GetComponent<PanelButton> ();
+		GameObject lowerPanelButtonGO = Instantiate (panelButtonPrefab.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
+		lowerPanelButtonGO.layer = UILevel.panelLowerLayer;
+		lowerPanelButton = lowerPanelButtonGO.GetComponent<PanelButton> ();
 		lowerPanelButton.type = PanelButton.PanelType.Lower;
 		lowerPanelButton.containerId = containerId;
-		purefPanelLowerGO.transform.SetParent (this.transform);
-		purefPanelLowerGO.transform.localPosition = new Vector3 (panelLength / 2, 0.1f, -(scale * 0.75f));
-		purefPanelLowerGO.transform.localRotation = Quaternion.Euler (new Vector3 (90, 180, 0));
+		lowerPanelButtonGO.transform.SetParent (this.transform);
+		lowerPanelButtonGO.transform.localPosition = new Vector3 (panelWidth / 2, 0.1f, -(scale * 0.75f));
+		lowerPanelButtonGO.transform.localRotation = Quaternion.Euler (new Vector3 (90, 180, 0));
 
 		// BlockPanel
 		blocks = new Block[blockInfos.Length][][];

@@ -35,30 +35,30 @@ public class BlockS : Block
 		base.CreateBlock (scale, levelConfig);
 
 		float bottom = blockInfo.localCell.row + blockInfo.localHeight + Block.blockBottom;
-		float depth1;
-		float depth2;
+		float leftHeight;
+		float rightHeight;
 
 		Mesh collider;
 		if (blockInfo.isDirectR)
 		{
-			depth1 = (bottom - 1) * scale;
-			depth2 = bottom * scale;
+			leftHeight = (bottom - 1) * scale;
+			rightHeight = bottom * scale;
 			collider = LevelManager.instance.blockRCollider;
 		}
 		else
 		{
-			depth1 = bottom * scale;
-			depth2 = (bottom - 1) * scale;
+			leftHeight = bottom * scale;
+			rightHeight = (bottom - 1) * scale;
 			collider = LevelManager.instance.blockLCollider;
 		}
 
-		float[] heights = new float[]{ depth1, depth2 };
+		float[] heights = new float[]{ leftHeight, rightHeight };
 
 		float half = scale * 0.5F;
-		Vector3 v0 = new Vector3 (-half, depth1, half);
-		Vector3 v1 = new Vector3 (-half, depth1, -half);
-		Vector3 v2 = new Vector3 (half, depth2, half);
-		Vector3 v3 = new Vector3 (half, depth2, -half);
+		Vector3 v0 = new Vector3 (-half, leftHeight, half);
+		Vector3 v1 = new Vector3 (-half, leftHeight, -half);
+		Vector3 v2 = new Vector3 (half, rightHeight, half);
+		Vector3 v3 = new Vector3 (half, rightHeight, -half);
 
 		floorMesh = new GameObject ("F").AddComponent<MeshObject> ();
 		floorMesh.transform.SetParent (this.gameObject.transform);
@@ -82,13 +82,13 @@ public class BlockS : Block
 		Vector2[] wallUvs;
 		if (blockInfo.isDirectR)
 		{
-			wallBottom = depth1;
+			wallBottom = leftHeight;
 			srcUvs = wallUvsSR;
 			wallUvs = Block.wallUvsR2;
 		}
 		else
 		{
-			wallBottom = depth2;
+			wallBottom = rightHeight;
 			srcUvs = wallUvsSL;
 			wallUvs = Block.wallUvsL2;
 		}

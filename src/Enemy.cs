@@ -136,13 +136,13 @@ public class Enemy : GameCharacter {
             int side = prioritySides[i];
             if (side < 0) break;
             if (target.canMove[side]) {
-                BlockInfo side1 = LevelManager.GetSideBlockInfo(target, side);
-                if ((side1 != null) && (!levelManager.ExistOtherEnemy(side1, this))) {
+                BlockInfo sideBlock = LevelManager.GetSideBlockInfo(target, side);
+                if ((sideBlock != null) && (!levelManager.ExistOtherEnemy(sideBlock, this))) {
                     if (canMoveUpDown) {
-                        return side1;
+                        return sideBlock;
                     }
-                    else if (side1.groundPosition.center.y == currentBlock.groundPosition.center.y) {
-                        return side1;
+                    else if (sideBlock.groundPosition.center.y == currentBlock.groundPosition.center.y) {
+                        return sideBlock;
                     }
                 }
             }

@@ -382,7 +382,7 @@ public abstract class Item : MonoBehaviour
 
 	protected GameObject CreateGameObject(string objectName, GameObject srcObj) {
 		MeshRenderer mr = srcObj.GetComponent<MeshRenderer>();
-		Mesh roadMesh = srcObj.GetComponent<MeshFilter>().mesh;
+		Mesh srcMesh = srcObj.GetComponent<MeshFilter>().mesh;
 		
 		// メッシュを作成
 		GameObject obj = new GameObject(objectName);
@@ -391,12 +391,12 @@ public abstract class Item : MonoBehaviour
 		
 		Mesh mesh = meshFilter.mesh;
 		mesh.Clear();
-		mesh.name = roadMesh.name;
-		mesh.vertices = roadMesh.vertices;
-		mesh.uv = roadMesh.uv;
-		mesh.uv2 = roadMesh.uv2;
-		mesh.triangles = roadMesh.triangles;
-		mesh.tangents = roadMesh.tangents;
+		mesh.name = srcMesh.name;
+		mesh.vertices = srcMesh.vertices;
+		mesh.uv = srcMesh.uv;
+		mesh.uv2 = srcMesh.uv2;
+		mesh.triangles = srcMesh.triangles;
+		mesh.tangents = srcMesh.tangents;
 		mesh.RecalculateBounds();
 		mesh.RecalculateNormals();
 
