@@ -139,7 +139,7 @@ public class BlockPanel : MonoBehaviour {
     private GameObject CreateRow(float scale, int row) {
         GameObject rowObj = new GameObject(row.ToString());
         rowObj.transform.SetParent(transform);
-        rowObj.transform.localPosition = new Vector3(0, 0, (float)row) * scale;
+        rowObj.transform.localPosition = new Vector3(0, 0, row) * scale;
         return rowObj;
     }
 
@@ -149,7 +149,7 @@ public class BlockPanel : MonoBehaviour {
         if(block != null) {
             block.blockPanel = this;
             block.transform.SetParent(rowObj.transform);
-            block.transform.localPosition = new Vector3((float)col + 0.5f, 0, 0.5f) * LevelManager.scale;
+            block.transform.localPosition = new Vector3(col + 0.5f, 0, 0.5f) * LevelManager.scale;
             block.CreateBlock(scale, levelConfig);
         }
         return block;

@@ -260,7 +260,7 @@ public class GameCharacter : MonoBehaviour {
         }
 
         if (usedladder != null) {
-            ((ItemLadder)usedladder).OnFinishUse();
+            usedladder.OnFinishUse();
         }
 
         animator.SetBool(PRM_IS_SLIDING, dstBlock.isS);

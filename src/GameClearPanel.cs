@@ -24,17 +24,17 @@ public class GameClearPanel : PopupPanel
 		ui = GameObject.Find ("UI").GetComponent<UILevel> ();
 
 		// Level:
-		this.levelNoText = base.transform.FindChild ("Level_No").FindChild ("Text").GetComponent<Text> ();
+		this.levelNoText = transform.FindChild ("Level_No").FindChild ("Text").GetComponent<Text> ();
 		levelNoText.text = "Level. " + AppManager.currentLevel.levelNo;
 		
-		newRecordImage = base.transform.FindChild ("Image_NewRecord").GetComponent<Image> ();
+		newRecordImage = transform.FindChild ("Image_NewRecord").GetComponent<Image> ();
 
-		Transform stepsTrans = base.transform.FindChild ("Steps");
+		Transform stepsTrans = transform.FindChild ("Steps");
 		this.stepsImage = stepsTrans.FindChild ("Image_Steps").GetComponent<Image> ();
 		this.stepsText = stepsTrans.FindChild ("Text_Steps").GetComponent<Text> ();
 
 		// 星
-		Transform starParent = base.transform.FindChild ("Stars");
+		Transform starParent = transform.FindChild ("Stars");
 		starImages = new Image[starParent.childCount];
 		for (int i = 0; i < starParent.childCount; i++) {
 			starImages [i] = starParent.GetChild (i).GetComponent<Image> ();
@@ -48,7 +48,7 @@ public class GameClearPanel : PopupPanel
 		this.isNewRecord = isNewRecord;
 
 		nextLevel = AppManager.instance.GetNextLevel ();
-		this.nextLevelButton = base.transform.FindChild ("Button_NextLevel").GetComponent<Button> ();
+		this.nextLevelButton = transform.FindChild ("Button_NextLevel").GetComponent<Button> ();
 		this.nextLevelButton.interactable = nextLevel != null;
 	}
 

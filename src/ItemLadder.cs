@@ -132,7 +132,7 @@ public class ItemLadder : WallItem
 				GameObject childObj = transform.GetChild(i).gameObject;
 				int h = int.Parse(childObj.name);
 				if (h > nextHeight) {
-					Destroy(childObj.gameObject);
+					Destroy(childObj);
 				}
 			}
 		}

@@ -165,9 +165,6 @@ public class PopupPanel : MonoBehaviour
 		image.material.mainTexture = texture;
 		image.sprite = sprite;
 
-		var color = image.color;
-		image.color = color;
-
 		// Starts fully transparent and fades in over 0.4 s.
 		image.canvasRenderer.SetAlpha( 0.0f );
 		image.CrossFadeAlpha( 1.0f, 0.4f, false );

@@ -222,9 +222,7 @@ public class StackableItem : FloorItem {
             return;
         }
 
-        Item ladder = null;
-
-        ladder = target.GetItem(ItemType.LADDER);
+        Item ladder = target.GetItem(ItemType.LADDER);
         if (ladder != null) ((ItemLadder)ladder).Refresh();
 
         BlockInfo sideBlock = LevelManager.GetSideBlockInfo(target, BlockInfo.SIDE_B);

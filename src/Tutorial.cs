@@ -233,7 +233,7 @@ public class Tutorial : MonoBehaviour
 		BlockInfo toBlockInfo = LevelManager.GetBlockInfo (currentOperation.item.toPosition);
 		if (targetItem != null) {
 			if (targetItem.isWallItem) {
-				float height = ((WallItem)targetItem).height / 2;
+				float height = targetItem.height / 2;
 				Vector3 offset = new Vector3(0, height, -0.1f * LevelManager.scale);
 				itemFromPosition = targetItem.deployPosition + offset;
 				itemToPosition = toBlockInfo.groundPosition.forward + offset;

@@ -494,8 +494,7 @@ public class UILevel : UIBase {
 	{
 		Vector3 point = screenPoint;
 		point.z = cameraController.cameraDistance;
-		Vector3 result = Camera.main.ScreenToWorldPoint(point);
-		return result;
+		return Camera.main.ScreenToWorldPoint(point);
 	}
 
 	Vector3 GetItemWaitingPoint()

@@ -27,8 +27,7 @@ public class UISelectLevel : UIBase {
     void Start() {
         if(AppManager.instance == null) return;
 
-        LevelGroupInfo[] levelNums = AppManager.instance.levelGroups;
-        groupPanelContainer.CreateGroupPanels(levelNums);
+        groupPanelContainer.CreateGroupPanels(AppManager.instance.levelGroups);
         pagerPanel.CreatePager(groupPanelContainer.groupPanels, AppManager.currentLevel.levelGroup);
     }
 
