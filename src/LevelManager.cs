@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PopupPuzzle;
 using UnityEngine;
-using UnityEngine.Events;
 
 /// <summary>
 /// レベルの管理を行うクラス
@@ -580,7 +579,7 @@ public class LevelManager : MonoBehaviour
         if (player.isMoving)
         {
             selectedBlock = block;
-            player.CancelMove(new UnityAction(OnCanceledPlayerMove));
+            player.CancelMove(OnCanceledPlayerMove);
         }
         else if (player.isIdle)
         {
@@ -588,7 +587,7 @@ public class LevelManager : MonoBehaviour
             StartCoroutine(routeFinder.FindRoute(
                 player.currentBlock.cell, 
                 block.blockInfo.cell,
-                new UnityAction<List<BlockInfo>>(OnDidFindRoute)));
+                OnDidFindRoute));
         }
     }
 
@@ -622,14 +621,14 @@ public class LevelManager : MonoBehaviour
             if (tryPoint != null)
             {   // 今登っているスロープを登る
                 SetContainersLocked(true);
-                player.StartTrySlope(tryPoint, new UnityAction(OnPlayerFinishedTrySlope));
+                player.StartTrySlope(tryPoint, OnPlayerFinishedTrySlope);
                 return;
             }
         }
         else
         {
             SetContainersLocked(true);
-            player.StartMove(playerRouteList, selectedBlock.blockInfo, new UnityAction(OnPlayerFinishedMove));
+            player.StartMove(playerRouteList, selectedBlock.blockInfo, OnPlayerFinishedMove);
             return;
         }
 
@@ -654,7 +653,7 @@ public class LevelManager : MonoBehaviour
     public void StartWarpPlayerWithSurprise(WarpPoint fromWp)
     {
         SetContainersLocked(true);
-        player.StartWarpWithSurprise(fromWp, new UnityAction(OnPlayerFinishedWarp));
+        player.StartWarpWithSurprise(fromWp, OnPlayerFinishedWarp);
     }
 
     /// <summary>
@@ -734,7 +733,7 @@ public class LevelManager : MonoBehaviour
                 if (panelId == player.toWarpBlock.panelId)
                 {   // 移動再開時にワープの目的地が開いている
                     // プレイヤーのワープ再開
-                    player.ContinueWarp(new UnityAction(OnPlayerFinishedWarp));
+                    player.ContinueWarp(OnPlayerFinishedWarp);
                     return;
                 }
                 else
@@ -749,7 +748,7 @@ public class LevelManager : MonoBehaviour
         {
             if (gameState == GameState.Openning)
             {
-                StartCoroutine(cameraController.OpeningMotion(new UnityAction(OnFinitshedOpeningMotion)));
+                StartCoroutine(cameraController.OpeningMotion(OnFinitshedOpeningMotion));
             }
             ui.controls.ShowItemMenu();
         }
@@ -849,7 +848,7 @@ public class LevelManager : MonoBehaviour
         }
 
         // 紙風船の開く
-        kusudama.StartOpen(new UnityAction(OnKusudamaOpened));
+        kusudama.StartOpen(OnKusudamaOpened);
     }
 
     /// <summary>
