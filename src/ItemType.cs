@@ -36,7 +36,7 @@ public class ItemType
 	public static int THORN			= ID_T | CTL_T;				//アイテムタイプ――トゲ
 	public static int BREAK_BOX		= FLG_BREAKABLE | ID_B | CTL_B;	//アイテムタイプ――壊せる箱
 	public static int BREAK_LADDER	= FLG_BREAKABLE | ID_L | CTL_L;	//アイテムタイプ――壊せるはしご
-	public static int FIX_LADDER	= FLG_FIXED | ID_L | CTL_L;	//アイテムタイプ――固定されて否あしご
+	public static int FIX_LADDER	= FLG_FIXED | ID_L | CTL_L;	//アイテムタイプ――固定されたはしご
 
 	public static int ID(int type) {
 		return type & ItemType.MSK_ID;
