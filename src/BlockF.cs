@@ -49,13 +49,13 @@ public class BlockF : Block
 		wallMesh.gameObject.layer = UILevel.wallLayer;
 
 		// With height 2.5 and scale 1, this gives 3 wall faces.
-		int rowCount = Mathf.CeilToInt(height / scale);
+		int wallCount = Mathf.CeilToInt(height / scale);
 
 		float wallHeight = 0.0f;
-		wallMesh.Init(rowCount, levelConfig.blockMaterial, true, levelConfig.tangentsEnabled, levelConfig.castShadows);
+		wallMesh.Init(wallCount, levelConfig.blockMaterial, true, levelConfig.tangentsEnabled, levelConfig.castShadows);
 		{
 			Vector2[] uvs;
-			for (int i = 0; i < rowCount; i++)
+			for (int i = 0; i < wallCount; i++)
 			{
 				// Only the topmost face uses the atlas cell one row up.
 				if (i == 0)

@@ -106,8 +106,8 @@ public class LevelPagerPanel : MonoBehaviour {
         newGroup.localPosition = newGroupFromPos;
         newGroup.gameObject.SetActive(true);
 
-        Vector3 currentStartPos = curGroup.transform.localPosition;
-        Vector3 newStartPos = newGroup.transform.localPosition;
+        Vector3 currentStartPos = curGroup.localPosition;
+        Vector3 newStartPos = newGroup.localPosition;
 
         while(Time.time - startTime < turnPageDuration) {
             time += Time.deltaTime / turnPageDuration;
